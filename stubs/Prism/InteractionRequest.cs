@@ -1,0 +1,14 @@
+// Stand-in for Prism's interaction request notifications (Prism.Interactivity.InteractionRequest).
+namespace Prism.Interactivity.InteractionRequest
+{
+    public class Notification
+    {
+        public string Title { get; set; }
+        public object Content { get; set; }
+    }
+
+    public class Confirmation : Notification
+    {
+        public bool Confirmed { get; set; }
+    }
+}
