@@ -71,24 +71,17 @@ namespace Common.Tests
                 new[] { regs.Reg3000, regs.Reg3004, regs.Reg3006, regs.Reg3015, regs.Reg3016, regs.Reg3017 });
         }
 
-        [Theory]
-        [InlineData(CommOperType.WRITE)]
-        [InlineData(CommOperType.Write)]
-        [InlineData(CommOperType.ExternalControl)]
-        public void WriteOrderCarriesItsValue(CommOperType op)
+        [Fact]
+        public void WriteOrderCarriesItsValueAndReadDoesNot()
         {
-            var msg = new MsgData("dev", "test", op, 1, 100, 1, 0, false, 42);
-            Assert.Equal("42", msg.Value);
-        }
-
-        [Theory]
-        [InlineData(CommOperType.READ)]
-        [InlineData(CommOperType.RegularPolling)]
-        public void ReadOrderCarriesNoValue(CommOperType op)
-        {
-            var msg = new MsgData("dev", "test", op, 1, 100, 1, 0, false, 42);
-            Assert.Null(msg.val);
-            Assert.Equal("", msg.Value);
+            foreach (var op in new[] { CommOperType.WRITE, CommOperType.Write, CommOperType.ExternalControl })
+                Assert.Equal("42", new MsgData("dev", "test", op, 1, 100, 1, 0, false, 42).Value);
+            foreach (var op in new[] { CommOperType.READ, CommOperType.Read, CommOperType.RegularPolling })
+            {
+                var msg = new MsgData("dev", "test", op, 1, 100, 1, 0, false, 42);
+                Assert.Null(msg.val);
+                Assert.Equal("", msg.Value);
+            }
         }
     }
 }
