@@ -123,21 +123,12 @@ namespace Common
         {
             var cfg = new ConfigurationPersistencyData();
             foreach (IPortBase p in Ports.Values)
-                cfg.Ports.Add(PortPersistency(p));
+                cfg.Ports.Add(p.PersistencyData);
             foreach (DeviceData d in Devices.Values)
                 cfg.Devices.Add(new DevicePersistencyData(d.PortName, d.DeviceName, d.DevAddr, d.IdRegsVals));
             using (var fs = File.Create(fileName))
                 new XmlSerializer(typeof(ConfigurationPersistencyData)).Serialize(fs, cfg);
             log.Info("Configuration saved to " + fileName);
-        }
-
-        /// <summary>The port's saved form, from its Parameters ("COM3, 19200" or "127.0.0.1:502").</summary>
-        private static PortPersistencyData PortPersistency(IPortBase p)
-        {
-            string prms = p.Parameters;
-            int sep = p.PType == PortType.TCP ? prms.LastIndexOf(':') : prms.LastIndexOf(", ");
-            int skip = p.PType == PortType.TCP ? 1 : 2;
-            return new PortPersistencyData(p.PortName, p.PType, prms.Substring(0, sep), int.Parse(prms.Substring(sep + skip)));
         }
 
         /// <summary>

@@ -62,6 +62,8 @@ namespace Common
         PortType PType { get; }
         /// <summary>Parameters as shown to the user, e.g. "COM3, 19200" or "127.0.0.1:502".</summary>
         string Parameters { get; }
+        /// <summary>The port's settings in their saved form.</summary>
+        PortPersistencyData PersistencyData { get; }
         bool IsOpen { get; }
         /// <summary>The capacity of each order queue.</summary>
         int OutputQSize { get; }

@@ -40,6 +40,7 @@ namespace Common
         public string PortName { get; }
         public PortType PType { get; }
         public abstract string Parameters { get; }
+        public abstract PortPersistencyData PersistencyData { get; }
         public bool IsOpen { get; private set; }
         public int OutputQSize { get; }
         public QueuesPair Queues { get; }
@@ -174,6 +175,7 @@ namespace Common
         }
 
         public override string Parameters => $"{prms.comPort}, {prms.baudRate}";
+        public override PortPersistencyData PersistencyData => new PortPersistencyData(PortName, PType, prms.comPort, prms.baudRate);
         // 10 bits a byte on the line: start, 8 data, stop.
         public override double PortCPS => prms.baudRate / (10.0 * OrderBytes);
 
@@ -220,6 +222,8 @@ namespace Common
         }
 
         public override string Parameters => $"{prms.ipAddress}:{prms.port}";
+        // A TCP port saves its IP address as the system port name and its TCP port as the speed.
+        public override PortPersistencyData PersistencyData => new PortPersistencyData(PortName, PType, prms.ipAddress, prms.port);
         public override double PortCPS => TcpCPS;
 
         protected override void OpenLine()
