@@ -11,8 +11,8 @@ namespace PortModule
     public class DetectDeviceNotification : Confirmation
     {
         public IList<string> Ports { get; private set; }
-        public string DeviceAddress { get; private set; }
-        public string DeviceName { get;  private set; }
+        public string DeviceAddress { get; set; }
+        public string DeviceName { get; set; }
         /// <summary>
         /// Null until the user picks something.
         /// </summary>
@@ -22,6 +22,7 @@ namespace PortModule
         /// </summary>
         public DetectDeviceNotification()
         {
+            Ports = new List<string>();
             SelectedItem = null;
         }
     }

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using PortModule.Views;
 using Prism.Modularity;
 using Prism.Regions;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism;
 using Prism.Commands;
 using Prism.Events;
@@ -48,7 +48,7 @@ namespace PortModule.ViewModels
             this.ea = ea;
             this.regionManager = regionManager;
             window = new ScadaViewModel(this.ch, this.ea);
-            bool backToggle = ch.BackupChosen;
+            if (ch.BackupChosen) LoadBackupScada();
 
         }
 

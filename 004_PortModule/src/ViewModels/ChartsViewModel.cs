@@ -495,6 +495,8 @@ namespace PortModule.ViewModels
             Ch = ch;
             Ea = ea;
             Watched = new ObservableCollection<WatchedParam>();
+            // One round per second until the user sets another rate; 0 would stop sampling from starting.
+            sampleRate = 1;
             AddWatchedRegCommand = new DelegateCommand(AddWatchedRegGUI);
             HideChooserCommand = new DelegateCommand(HideChooser);
             ShowChooserCommand = new DelegateCommand(ShowChooser);

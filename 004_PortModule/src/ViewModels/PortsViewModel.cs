@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism;
 using Prism.Commands;
 using Prism.Events;
@@ -22,6 +22,8 @@ using System.Windows.Data;
 using MahApps.Metro.Controls;
 using System.Globalization;
 using MahApps.Metro.Controls.Dialogs;
+using System.Linq;
+using System.Windows.Threading;
 
 namespace PortModule.ViewModels
 {
@@ -150,9 +152,117 @@ namespace PortModule.ViewModels
         }
     }
 
+    /// <summary>
+    /// The name the chart's visibility bindings use for the converter above.
+    /// </summary>
+    public class BooleanToVisibilityConverter : BoolToVisibilityConverter
+    {
+    }
+
     public class LineColor
     {
         public String color;
         public Boolean used;
+    }
+
+    /// <summary>
+    /// The ports and devices screen: one row per port (parameters, allocation, statistics) and one
+    /// per device, rebuilt from the hub every second.
+    /// </summary>
+    public class PortsViewModel : BindableBase
+    {
+        private ICommunicationHub ch;
+        private DispatcherTimer refreshTimer;
+        private List<PortRow> portsList;
+        private List<DeviceRow> devicesList;
+        private string sysComPorts;
+
+        public List<PortRow> PortsList
+        {
+            get { return portsList; }
+            set { SetProperty(ref portsList, value); }
+        }
+
+        public List<DeviceRow> DevicesList
+        {
+            get { return devicesList; }
+            set { SetProperty(ref devicesList, value); }
+        }
+
+        /// <summary>The system's COM ports, shown in the tooltip of the screen's title.</summary>
+        public string SysComPorts
+        {
+            get { return sysComPorts; }
+            set { SetProperty(ref sysComPorts, value); }
+        }
+
+        /// <summary>
+        /// dc is MahApps' coordinator handed over by the view; this screen only shows data.
+        /// </summary>
+        public PortsViewModel(IDialogCoordinator dc, ICommunicationHub ch, IEventAggregator ea)
+        {
+            this.ch = ch;
+            scanSysComPorts();
+            Refresh(null, EventArgs.Empty);
+            refreshTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
+            refreshTimer.Tick += Refresh;
+            refreshTimer.Start();
+            // A closed pane stops refreshing; showing the screen again makes a new one.
+            ea.GetEvent<AppEvent>().Subscribe(ad => refreshTimer.Stop(), ThreadOption.UIThread, false,
+                ad => ad.appOperType == "WINDOW_CLOSE" && ad.arguments == "PortsDockerView");
+        }
+
+        public void scanSysComPorts()
+        {
+            string[] names = SerialPort.GetPortNames();
+            SysComPorts = names.Length > 0 ? string.Join(", ", names) : "No COM ports";
+        }
+
+        private void Refresh(object sender, EventArgs e)
+        {
+            PortsList = ch.Ports.Values.Select(p => new PortRow()
+            {
+                PortName = p.PortName,
+                Parameters = p.Parameters,
+                IsOpen = p.IsOpen,
+                Allocation = Math.Round(p.AllocatedPortCPSPercent * 100.0, 1).ToString() + "%",
+                Successful = p.Statistics.Successful,
+                Timeout = p.Statistics.Timeout,
+                QueueFull = p.Statistics.QueueFull,
+                Error = p.Statistics.Error
+            }).ToList();
+            DevicesList = ch.Devices.Values.Select(d => new DeviceRow()
+            {
+                DeviceName = d.DeviceName,
+                PortName = d.PortName,
+                DevAddr = d.DevAddr,
+                DevFamily = d.DevFamily.ToString(),
+                IdRegs = d.IdRegsVals == null ? "" : string.Join(", ", d.IdRegsVals.Reg3000, d.IdRegsVals.Reg3004, d.IdRegsVals.Reg3006,
+                    d.IdRegsVals.Reg3015, d.IdRegsVals.Reg3016, d.IdRegsVals.Reg3017)
+            }).ToList();
+        }
+    }
+
+    /// <summary>One port as the ports grid shows it.</summary>
+    public class PortRow
+    {
+        public string PortName { get; set; }
+        public string Parameters { get; set; }
+        public bool IsOpen { get; set; }
+        public string Allocation { get; set; }
+        public long Successful { get; set; }
+        public long Timeout { get; set; }
+        public long QueueFull { get; set; }
+        public long Error { get; set; }
+    }
+
+    /// <summary>One device as the devices grid shows it; IdRegs lists registers 3000..3017.</summary>
+    public class DeviceRow
+    {
+        public string DeviceName { get; set; }
+        public string PortName { get; set; }
+        public byte DevAddr { get; set; }
+        public string DevFamily { get; set; }
+        public string IdRegs { get; set; }
     }
 }

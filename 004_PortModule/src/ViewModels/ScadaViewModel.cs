@@ -88,6 +88,8 @@ namespace PortModule.ViewModels
 			Ea = ea;
 			rnd = new Random();
 			ViewEpoch = 0;
+			// One round per second until the user sets another rate; the timer refuses 0.
+			sampleRate = 1;
 			Watched = new ObservableCollection<WatchedScadaParam>();
 			this.HomeSetCommand = new DelegateCommand(this.HomeSet);
 			this.LoadSetCommand = new DelegateCommand(this.LoadSet);
@@ -411,7 +413,7 @@ namespace PortModule.ViewModels
 			gauge.TextAlignment = TextAlignment.Right;
 			gauge.VerticalContentAlignment = VerticalAlignment.Center;
 			// ScadaFldDblclick reads Tag as an index into Watched.
-			gauge.Tag = ndx;
+			gauge.Tag = Watched.IndexOf(newWatched);
 			Grid.SetRow(gauge, 1);
 			Grid.SetColumn(gauge, 0);
 			ThisGrid.Children.Add(gauge);
@@ -443,7 +445,8 @@ namespace PortModule.ViewModels
 			{
 				case "set":
 					string stringParamID = _ch.getCheckNodeAttribute(node, "id", paramId);
-					button.Tag = ndx;
+					// The entry setWatchedScadaParam adds below takes this place in Watched.
+					button.Tag = Watched.Count;
 					string devName = _ch.getCheckNodeAttribute(node, "dev", paramId);
 					DeviceData deviceReference;
 					DeviceRegister regReference;
@@ -454,7 +457,7 @@ namespace PortModule.ViewModels
 					break;
 				case "reset":
 					stringParamID = _ch.getCheckNodeAttribute(node, "id", paramId);
-					button.Tag = ndx;
+					button.Tag = Watched.Count;
 					devName = _ch.getCheckNodeAttribute(node, "dev", paramId);
 					deviceReference = checkedScadaDevice(devName);
 					regReference = checkedScadaRegister(deviceReference, devName, stringParamID);
@@ -463,7 +466,7 @@ namespace PortModule.ViewModels
 					break;
                 case "toggle":
                     stringParamID = _ch.getCheckNodeAttribute(node, "id", paramId);
-                    button.Tag = ndx;
+                    button.Tag = Watched.Count;
                     devName = _ch.getCheckNodeAttribute(node, "dev", paramId);
                     deviceReference = checkedScadaDevice(devName);
                     regReference = checkedScadaRegister(deviceReference, devName, stringParamID);

@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using MahApps.Metro.Controls.Dialogs;
 using PortModule.ViewModels;
 using Syncfusion.Windows.Tools.Controls;

@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using PortModule.ViewModels;
 using Prism.Events;
 using System;
@@ -80,6 +81,17 @@ namespace PortModule.Views
             if (ownerViewModel.ChData == null)
                 return;
             ownerViewModel.ChData.ChartData.Clear();
+        }
+
+        private void OnFilterTextChanged(object sender, TextChangedEventArgs e)
+        {
+            ((ChartsViewModel)this.DataContext).TextChanged.Execute(this.FilterBox.Text);
+        }
+
+        private void OnDevicesDropDown(object sender, EventArgs e)
+        {
+            // The hub's device list is not observable, so it is read again each time it opens.
+            this.CBDevicesList.Items.Refresh();
         }
 
         private void OnFilterChanged()

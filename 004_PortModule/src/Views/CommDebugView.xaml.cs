@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using PortModule.ViewModels;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
@@ -23,6 +24,12 @@ namespace PortModule.Views
             InitializeComponent();
             this.DataContext = container.Resolve<CommDebugViewModel>(new ResolverOverride[0]);
             (this.DataContext as CommDebugViewModel).ShowPrintEH += doShowPrint;
+        }
+
+        private void OnDevicesDropDown(object sender, EventArgs e)
+        {
+            // The hub's device list is not observable, so it is read again each time it opens.
+            CBDevicesList.Items.Refresh();
         }
 
         private void dataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)

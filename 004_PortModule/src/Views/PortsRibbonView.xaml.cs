@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Syncfusion.Windows.Tools.Controls;
 using PortModule.ViewModels;
 using MahApps.Metro.Controls.Dialogs;

@@ -1,7 +1,8 @@
 using PortModule.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using MahApps.Metro.Controls.Dialogs;
 
 namespace PortModule.Views

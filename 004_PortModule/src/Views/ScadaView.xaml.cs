@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using PortModule.ViewModels;
 using Prism.Events;
 using System;
