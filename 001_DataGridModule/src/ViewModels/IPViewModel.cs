@@ -771,6 +771,11 @@ namespace DataGridModule.ViewModels
                                 }
 
                             }
+                            // A grouping group refreshes every sub-group its registers name.
+                            foreach (DeviceGroup devg in dg.DeviceGroups)
+                            {
+                                devg.subGroupsRefreshing = dg.RegsList.Where(x => x.Group == devg.oldName && x.subGroupName != null).Select(x => x.subGroupName).Distinct().ToList();
+                            }
                             // Switches the grid to online mode for the device just read. The
                             // write, refresh and timer paths all check these flags.
                             dg.Offline = false;
@@ -1278,6 +1283,74 @@ namespace DataGridModule.ViewModels
             return df.val;
         }
 
+        /// <summary>
+        /// Puts each answered value into the rows of its register: a read becomes CurValue, a
+        /// written row takes its new value and is unchecked. Dependents follow their parent's
+        /// value. A failed answer only notifies.
+        /// </summary>
+        private void OnModbusAnswer(MsgData msg)
+        {
+            if (msg.callerId == "DataGrid_REF")
+            {
+                // Every answer, failed or not, is one refresh read less to wait for.
+                dg.RefreshedCounter--;
+            }
+            else if (msg.callerId == "DataGrid_W")
+            {
+                toSend.Remove(msg);
+            }
+
+            if (msg.Result != CommOperResult.Done)
+            {
+                Ch.ShowNotification(NotifType.Warning, String.Format(Properties.Resources.CommErrorRegister, msg.regAddr));
+                return;
+            }
+
+            var dev = Ch.Devices[dg.DevName];
+            for (int i = 0; i < msg.val.Length; i++)
+            {
+                // A group read spans ids without a row; a user group copy shares its row's id.
+                foreach (DataGridElement dge in dg.RegsList.Where(x => x.Id == msg.regAddr + i).ToList())
+                {
+                    string text = rawToText(dge, msg.val[i], dev.DevFamily);
+                    // Dependents are redone only when the value they follow changes, not on
+                    // every live read.
+                    bool changed = dge.CurValue != text || msg.callerId == "DataGrid_W";
+                    dge.CurValue = text;
+                    if (msg.callerId == "DataGrid_W")
+                    {
+                        dge.NewValue = "";
+                        dge.CheckedBox = false;
+                    }
+                    var depList = dg.RegsList.Where(x => x.ParType == dge.Id.ToString()).ToList();
+                    if (changed && depList.Count() > 0)
+                    {
+                        updateDependingElements(dge, depList, dev.DevFamily);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows a raw value: "std" rows as a number, signed when IsSigned, scaled down by
+        /// DotPlace (1234 with DotPlace 2 is 12.34); enum rows by name. A dependent has no domain
+        /// before its parent's value is known and shows the digits.
+        /// </summary>
+        private string rawToText(DataGridElement dge, ushort raw, DeviceFamily df)
+        {
+            if (dge.ParType == "std" || dge.DynamicParType == "std")
+            {
+                double v = dge.IsSigned ? (short)raw : raw;
+                return Math.Round(v * Math.Pow(10, -dge.DotPlace), dge.DotPlace).ToString();
+            }
+            if (dge.isDynamic)
+            {
+                var pair = dge.DynamicParType == null ? null : Ch.getDomain(df, dge.DynamicParType).FirstOrDefault(x => x.val == raw);
+                return pair != null ? pair.name : raw.ToString();
+            }
+            return getElements(dge, raw);
+        }
+
         //сохранение вида грида
         private void saveRegisters(string name)
         {
@@ -1461,6 +1534,9 @@ namespace DataGridModule.ViewModels
             // The backup timer, unlike the refresh timer, starts right away.
             SetTimer();
             toSend = new List<MsgData>();
+            // Answers to the grid's own orders, for the device shown, come back on the UI thread.
+            _ea.GetEvent<ModbusEvent>().Subscribe(OnModbusAnswer, ThreadOption.UIThread, false,
+                x => (x.callerId == "DataGrid_REF" || x.callerId == "ZeroGroup" || x.callerId == "DataGrid_W") && x.deviceId == dg.DevName);
 
         }
     }
