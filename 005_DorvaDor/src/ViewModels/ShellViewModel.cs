@@ -3,7 +3,9 @@ using System.Windows;
 using Prism.Mvvm;
 using Prism.Commands;
 using Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
+using Prism.Events;
+using Common;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro;
 using System.Reflection;
@@ -17,7 +19,7 @@ namespace DorvaDor.ViewModels
 
         private IDialogCoordinator dialogCoordinator;
 
-        public ShellViewModel(IDialogCoordinator dc)
+        public ShellViewModel(IDialogCoordinator dc, IEventAggregator ea)
         {
 
             dialogCoordinator = dc;
@@ -30,6 +32,15 @@ namespace DorvaDor.ViewModels
 
             
             AppVer = v.ToString();
+            // The hub's notifications and messages, shown on the UI thread.
+            ea.GetEvent<AppEvent>().Subscribe(ShowMessage, ThreadOption.UIThread, false, ad => ad.appOperType == "SHOW_MESSAGE");
+        }
+
+        private void ShowMessage(AppData ad)
+        {
+            // The hub sends the title, a line break, then the text.
+            string[] parts = ad.arguments.Split(new[] { '\n' }, 2);
+            dialogCoordinator.ShowMessageAsync(this, parts[0], parts.Length > 1 ? parts[1] : "");
         }
 
 
