@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Threading.Tasks;
 using Common;
 using ModbusDevice;
 using Prism.Events;
+using Unity;
 using Xunit;
 
 namespace Common.Tests
@@ -157,6 +159,47 @@ namespace Common.Tests
             Assert.Equal(TransmissionResult.QueueFull, res);
             Assert.Equal(1, port.Statistics.QueueFull);
             Assert.Equal(TransmissionResult.SUCCESS, hub.ExecSingleOperation(new MsgData("silent", "test", CommOperType.WRITE, 0, 3000, 1, 0, true, 1)));
+        }
+
+        [Fact]
+        public void WorkerTakesHighPriorityFirstAndSkipsCancelled()
+        {
+            IPortBase port = hub.AddTCPPort("tcp", new TCPPortParams("127.0.0.1", NewDevice().StartTcp(0)));
+            AddDevice("drive", "tcp", 1);
+            var low = new MsgData("drive", "test", CommOperType.READ, 1, 3000, 1);
+            var cancelled = new MsgData("drive", "test", CommOperType.READ, 2, 3000, 1, 0, true) { cancelled = true };
+            var high = new MsgData("drive", "test", CommOperType.READ, 3, 3000, 1, 0, true);
+            // Queued before the worker starts, so it finds all three waiting.
+            port.Queues.pair[1].Add(low);
+            port.Queues.pair[0].Add(cancelled);
+            port.Queues.pair[0].Add(high);
+            var back = new BlockingCollection<MsgData>();
+            ea.GetEvent<ModbusEvent>().Subscribe(back.Add);
+            Assert.True(hub.OpenPort("tcp"));
+            Assert.True(back.TryTake(out MsgData first, 5000));
+            Assert.True(back.TryTake(out MsgData second, 5000));
+            Assert.Equal(new[] { high, low }, new[] { first, second });
+            Assert.False(back.TryTake(out _, 300));
+        }
+
+        [Fact]
+        public void CommonModuleRegistersOneHub()
+        {
+            var container = new Unity.UnityContainer();
+            container.RegisterInstance<IEventAggregator>(ea);
+            new CommonModule(container).Initialize();
+            Assert.Same(container.Resolve<ICommunicationHub>(), container.Resolve<ICommunicationHub>());
+        }
+
+        [Fact]
+        public void NotificationsAndMessagesReachTheShellAsTitleAndText()
+        {
+            var shown = new List<string>();
+            ea.GetEvent<AppEvent>().Subscribe(ad => shown.Add(ad.arguments), ThreadOption.PublisherThread, false, ad => ad.appOperType == "SHOW_MESSAGE");
+            hub.ShowNotification(NotifType.Warning, "queue full");
+            hub.ShowNotification(NotifType.ERROR, "no device");
+            hub.ShowMessage("ERROR", "cannot save");
+            Assert.Equal(new[] { "Warning\nqueue full", "Error\nno device", "ERROR\ncannot save" }, shown);
         }
 
         [Fact]

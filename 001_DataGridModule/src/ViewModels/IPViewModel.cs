@@ -987,11 +987,11 @@ namespace DataGridModule.ViewModels
                             int max = ls.Select(x => x.Id).Max();
                             int min = ls.Select(x => x.Id).Min();
                             int start = min;
-                            // Splits the span max - min into reads of up to 32 registers. For min
-                            // 100 and max 170 the span is 70, giving count 2 and remainder 6, so
+                            // Splits the max - min + 1 registers into reads of up to 32. For min
+                            // 100 and max 170 that is 71, giving count 2 and remainder 7, so
                             // list becomes [32, 32, 7]. The reads start at 100, 132 and 164, and
                             // the last one covers 164 to 170.
-                            int count = (max - min) / 32;
+                            int count = (max - min + 1) / 32;
                             int i = 0;
                             //читаем сразу по 32 регистра за раз
                             while (i < count)
@@ -1000,9 +1000,9 @@ namespace DataGridModule.ViewModels
 
                                 list.Add(32);
                             }
-                            if ((max - min) % 32 != 0)
+                            if ((max - min + 1) % 32 != 0)
                             {
-                                list.Add(((max - min) % 32) + 1);
+                                list.Add((max - min + 1) % 32);
                             }
 
                             if (port.AllocatedPortCPSPercent < 0.8)
