@@ -161,23 +161,4 @@ namespace Prism.Regions
             return new AllActiveRegion();
         }
     }
-
-    /// <summary>Shows the region's latest view as the content of a ContentControl.</summary>
-    public class ContentControlRegionAdapter : RegionAdapterBase<ContentControl>
-    {
-        public ContentControlRegionAdapter(IRegionBehaviorFactory regionBehaviorFactory)
-            : base(regionBehaviorFactory)
-        {
-        }
-
-        protected override void Adapt(IRegion region, ContentControl regionTarget)
-        {
-            region.Views.CollectionChanged += (s, e) => regionTarget.Content = region.Views.LastOrDefault();
-        }
-
-        protected override IRegion CreateRegion()
-        {
-            return new Region();
-        }
-    }
 }

@@ -72,7 +72,6 @@ namespace Prism.Unity
         {
             var mappings = Container.Resolve<RegionAdapterMappings>();
             mappings.RegisterMapping(typeof(ItemsControl), Container.Resolve<ItemsControlRegionAdapter>());
-            mappings.RegisterMapping(typeof(ContentControl), Container.Resolve<ContentControlRegionAdapter>());
             return mappings;
         }
 
