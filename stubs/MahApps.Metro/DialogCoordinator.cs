@@ -14,11 +14,9 @@ namespace MahApps.Metro.Controls.Dialogs
     public interface IDialogCoordinator
     {
         Task<MessageDialogResult> ShowMessageAsync(object context, string title, string message);
-        /// <summary>The text entered, or null when the user cancels.</summary>
-        Task<string> ShowInputAsync(object context, string title, string message);
     }
 
-    /// <summary>Shows the dialogs as plain modal windows over the window whose DataContext is the context.</summary>
+    /// <summary>Shows messages in a plain message box over the window whose DataContext is the context.</summary>
     public class DialogCoordinator : IDialogCoordinator
     {
         public static readonly IDialogCoordinator Instance = new DialogCoordinator();
@@ -33,11 +31,6 @@ namespace MahApps.Metro.Controls.Dialogs
         {
             MessageBoxResult result = MessageBox.Show(OwnerOf(context), message, title, MessageBoxButton.OK);
             return Task.FromResult(result == MessageBoxResult.OK ? MessageDialogResult.Affirmative : MessageDialogResult.Canceled);
-        }
-
-        public Task<string> ShowInputAsync(object context, string title, string message)
-        {
-            return Task.FromResult(new InputWindow(OwnerOf(context), title, message).Ask());
         }
     }
 }
