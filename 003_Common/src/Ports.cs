@@ -125,7 +125,6 @@ namespace Common
             try
             {
                 byte[] answer = Transact(ch.Devices[msg.deviceId].DevAddr, Modbus.Request(msg));
-                msg.GotAnswerTime = DateTime.Now;
                 if ((answer[0] & 0x80) != 0)
                 {
                     msg.Result = CommOperResult.Error;
@@ -155,6 +154,7 @@ namespace Common
                 Interlocked.Increment(ref Statistics.Error);
                 log.Error($"{PortName}: order {msg.operId} for device {msg.deviceId} failed", ex);
             }
+            msg.GotAnswerTime = DateTime.Now;
             msg.RoundtripTime = watch.Elapsed.TotalMilliseconds;
         }
     }

@@ -75,6 +75,7 @@ namespace Common
                 foreach (XmlElement r in s.SelectNodes("DeviceRegister"))
                 {
                     var dr = (DeviceRegister)regSerializer.Deserialize(new XmlNodeReader(r));
+                    dr.parDescription = dr.parDescription ?? "";
                     if (dr.parType != "std" && fm.Domains.TryGetValue(dr.parType, out var dom))
                         dr.nonStdDomain = dom;
                     if (!string.IsNullOrEmpty(dr.extendedParType) && fm.Domains.TryGetValue(dr.extendedParType, out var ext))

@@ -47,6 +47,8 @@ namespace DorvaDor
 
         protected override void InitializeModules()
         {
+            // The SCADA, grid and user-group backups are written in this folder.
+            Directory.CreateDirectory(Path.GetDirectoryName(ScadaBackupFile));
             // Asked before the modules load; the hub carries the answer to the charts ribbon,
             // which reopens the saved SCADA screen when it is made.
             bool backupChosen = File.Exists(ScadaBackupFile) &&

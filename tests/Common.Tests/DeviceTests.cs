@@ -78,6 +78,8 @@ namespace Common.Tests
             Assert.Equal("DI1 function", l.RegistersInfo[1002].ParName);
             Assert.True(s.groupsInfo["0"].autorefresh);
             Assert.Equal(AccessType.ReadOnly, s.RegistersInfo[100].AccType);
+            // The chart's register filter reads every description.
+            Assert.All(s.RegistersInfo.Values, r => Assert.NotNull(r.ParDescription));
             Assert.Equal(new[] { "Level", "Function" }, s.RegistersInfo[1200].NonStdDomain.Select(p => p.name));
             Assert.Equal("FUNC", (string)s.RegistersInfo[1200].NonStdDomain[1].dynmapEntries[0]);
             Assert.Equal(new[] { "Inputs" }, hub.GroupingGroup);

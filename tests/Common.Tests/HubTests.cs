@@ -138,6 +138,7 @@ namespace Common.Tests
             AddDevice("silent", "tcp", 7);   // the stand-in serves unit 1 only
             MsgData read = Run(new MsgData("silent", "test", CommOperType.READ, 1, 3000, 1));
             Assert.Equal(CommOperResult.Timeout, read.Result);
+            Assert.True(read.GotAnswerTime >= read.PhySendTime);
             Assert.Equal(1, port.Statistics.Timeout);
             AddDevice("drive", "tcp", 1);
             Assert.Equal(CommOperResult.Done, Run(new MsgData("drive", "test", CommOperType.READ, 2, 3000, 1)).Result);

@@ -803,9 +803,8 @@ namespace PortModule.ViewModels
                 try
                 {
                     DeviceRegister sr = SelectedRegister.Value;
-                    // ParamMax and ParamMin are scaled by the same 10^-DotPlace as the sample
-                    // values in Received, so the axis range is in displayed units. Example: MaxVal
-                    // 1000 with DotPlace 1 gives an axis maximum of 100.
+                    // MaxVal and MinVal are already in displayed units, like the sample values in
+                    // Received, so the axis range takes them as they are.
                     wp = new WatchedParam()
                     {
                         Device = SelectedDevice.Value.DeviceName,
@@ -820,8 +819,8 @@ namespace PortModule.ViewModels
                         AxisVisible = false,
                         DataVisible = true,
                         NdxInChart = ThisChart.Series.Count,
-                        ParamMax = sr.MaxVal * ((sr.DotPlace != 0) ? (float)Math.Pow(10, -sr.DotPlace) : 1f),
-                        ParamMin = sr.MinVal * ((sr.DotPlace != 0) ? (float)Math.Pow(10, -sr.DotPlace) : 1f),
+                        ParamMax = sr.MaxVal,
+                        ParamMin = sr.MinVal,
                 };
                     
                     AddWatchedReg(wp);

@@ -170,7 +170,7 @@ namespace PortModule.ViewModels
                         return val.ToString();
                     }
                 }
-                // dVal is set only on the numeric paths; a matched name leaves it at 0.
+                dVal = (double)val;
                 return dep.name;
             }
             // Scale is the register's number of decimal places. With Scale 2, raw 1234 shows as

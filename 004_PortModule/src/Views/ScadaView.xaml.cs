@@ -1,5 +1,4 @@
 using Unity;
-using Unity.Resolution;
 using PortModule.ViewModels;
 using Prism.Events;
 using System;
@@ -18,12 +17,11 @@ namespace PortModule.Views
         public ScadaView(IUnityContainer container, IEventAggregator agg)
         {
             InitializeComponent();
-            this.DataContext = container.Resolve<ScadaViewModel>(new ResolverOverride[0]);
+            // The view shows the charts ribbon's shared model, the one that loads the backup and
+            // writes it.
+            this.DataContext = ChartsRibbonViewModel.window;
             ScadaViewModel owner = this.DataContext as ScadaViewModel;
             owner.ThisGrid = this.mainGrid;
-            // The static window field points at the most recently created ScadaViewModel, so a
-            // second view replaces the first.
-            ChartsRibbonViewModel.window = owner;
             this._ea = agg;
             // Only WINDOW_CLOSE with argument "scadaWin" triggers the handler, on the UI thread.
             this._ea.GetEvent<Common.AppEvent>().Subscribe(WindowClosed, ThreadOption.UIThread, false, makeAppData => makeAppData.appOperType == "WINDOW_CLOSE" && makeAppData.arguments == "scadaWin");
