@@ -73,7 +73,12 @@ namespace Syncfusion.UI.Xaml.Grid.Converter
             foreach (object record in view.Records)
             {
                 for (int c = 0; c < columns.Count; c++)
-                    sheet.Cells[row, c + 1].Value = CellValue(ValueAt(record, columns[c].SortMemberPath));
+                {
+                    object value = ValueAt(record, columns[c].SortMemberPath);
+                    sheet.Cells[row, c + 1].Value = CellValue(value);
+                    if (value is System.DateTime)
+                        sheet.Cells[row, c + 1].Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss.000";
+                }
                 row++;
             }
             return new ExcelEngine(new Workbook(package));

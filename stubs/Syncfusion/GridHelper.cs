@@ -34,16 +34,25 @@ namespace Syncfusion.UI.Xaml.Grid.Helpers
             return generator;
         }
 
-        /// <summary>Reads every binding of the row at this index again from its record.</summary>
+        /// <summary>
+        /// Reads every binding of the row at this index again from its record, and has its
+        /// template cells choose their templates again.
+        /// </summary>
         public static void UpdateDataRow(SfDataGrid grid, int index)
         {
             if (!(grid.ItemContainerGenerator.ContainerFromIndex(index) is DataGridRow row))
                 return;
-            foreach (DependencyObject element in Descendants(row).Prepend(row))
+            foreach (DependencyObject element in Descendants(row).Prepend(row).ToList())
             {
                 LocalValueEnumerator values = element.GetLocalValueEnumerator();
                 while (values.MoveNext())
                     BindingOperations.GetBindingExpressionBase(element, values.Current.Property)?.UpdateTarget();
+                if (element is ContentPresenter cell && cell.ContentTemplateSelector != null)
+                {
+                    DataTemplateSelector selector = cell.ContentTemplateSelector;
+                    cell.ContentTemplateSelector = null;
+                    cell.ContentTemplateSelector = selector;
+                }
             }
         }
 

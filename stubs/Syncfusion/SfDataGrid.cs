@@ -152,7 +152,8 @@ namespace Syncfusion.UI.Xaml.Grid
         public string MappingName
         {
             get { return SortMemberPath; }
-            set { SortMemberPath = value; Binding = new Binding(value); }
+            // The tick goes to the row at once, not when the row is committed.
+            set { SortMemberPath = value; Binding = new Binding(value) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }; }
         }
 
         public string HeaderText

@@ -446,8 +446,10 @@ namespace DataGridModule.ViewModels
                         if (x == -1)
                         {
                             Ch.ShowNotification(NotifType.Error, "Cannot write!");
+                            fault = true;
                         }
-                        dge.NewValue = x.ToString();
+                        else
+                            dge.NewValue = x.ToString();
                     }
                     else
                     {
@@ -818,8 +820,8 @@ namespace DataGridModule.ViewModels
                                             InRunningMod = elem.InRunningMod,
                                             isDynamic = elem.isDynamic,
                                             IsSigned = elem.IsSigned,
-                                            MaxVal = elem.MaxVal,
-                                            MinVal = elem.MinVal,
+                                            maxVal = elem.MaxVal,
+                                            minVal = elem.MinVal,
                                             MaxVal46 = elem.MaxVal46,
                                             MinVal46 = elem.MinVal46,
                                             NonStdDomain = elem.NonStdDomain,
