@@ -5,15 +5,9 @@ using System.Windows;
 
 namespace MahApps.Metro.Controls.Dialogs
 {
-    public enum MessageDialogResult
-    {
-        Canceled,
-        Affirmative
-    }
-
     public interface IDialogCoordinator
     {
-        Task<MessageDialogResult> ShowMessageAsync(object context, string title, string message);
+        Task ShowMessageAsync(object context, string title, string message);
     }
 
     /// <summary>Shows messages in a plain message box over the window whose DataContext is the context.</summary>
@@ -27,10 +21,10 @@ namespace MahApps.Metro.Controls.Dialogs
                 ?? Application.Current.MainWindow;
         }
 
-        public Task<MessageDialogResult> ShowMessageAsync(object context, string title, string message)
+        public Task ShowMessageAsync(object context, string title, string message)
         {
-            MessageBoxResult result = MessageBox.Show(OwnerOf(context), message, title, MessageBoxButton.OK);
-            return Task.FromResult(result == MessageBoxResult.OK ? MessageDialogResult.Affirmative : MessageDialogResult.Canceled);
+            MessageBox.Show(OwnerOf(context), message, title, MessageBoxButton.OK);
+            return Task.CompletedTask;
         }
     }
 }

@@ -15,7 +15,6 @@ namespace Prism.Regions
 {
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
-        bool Contains(object value);
     }
 
     public interface IRegion
@@ -136,9 +135,8 @@ namespace Prism.Regions
         public static readonly DependencyProperty RegionNameProperty = DependencyProperty.RegisterAttached(
             "RegionName", typeof(string), typeof(RegionManager), new PropertyMetadata(null, OnRegionNameChanged));
 
-        // The application's region manager (set by the bootstrapper); controls named before it exists wait.
+        // The application's region manager, set by the bootstrapper before the shell names any region.
         private static RegionManager appRegionManager;
-        private static readonly List<DependencyObject> waitingTargets = new List<DependencyObject>();
 
         private readonly IUnityContainer container;
         private readonly RegionViewRegistry registry;
@@ -163,19 +161,13 @@ namespace Prism.Regions
         internal static void SetAppRegionManager(RegionManager regionManager)
         {
             appRegionManager = regionManager;
-            foreach (DependencyObject target in waitingTargets)
-                regionManager.CreateRegion(target);
-            waitingTargets.Clear();
         }
 
         private static void OnRegionNameChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
         {
             if (DesignerProperties.GetIsInDesignMode(target))
                 return;
-            if (appRegionManager == null)
-                waitingTargets.Add(target);
-            else
-                appRegionManager.CreateRegion(target);
+            appRegionManager.CreateRegion(target);
         }
 
         private void CreateRegion(DependencyObject target)

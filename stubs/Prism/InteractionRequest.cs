@@ -4,7 +4,6 @@ namespace Prism.Interactivity.InteractionRequest
     public class Notification
     {
         public string Title { get; set; }
-        public object Content { get; set; }
     }
 
     public class Confirmation : Notification

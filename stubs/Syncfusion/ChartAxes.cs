@@ -17,14 +17,6 @@ namespace Syncfusion.UI.Xaml.Charts
 
     public class ChartAxisBoundsEventArgs : EventArgs
     {
-        public ChartAxisBoundsEventArgs(DoubleRange newRange, DoubleRange oldRange)
-        {
-            NewRange = newRange;
-            OldRange = oldRange;
-        }
-
-        public DoubleRange NewRange { get; }
-        public DoubleRange OldRange { get; }
     }
 
     public class LabelStyle
@@ -33,7 +25,7 @@ namespace Syncfusion.UI.Xaml.Charts
         public Brush Foreground { get; set; }
     }
 
-    public enum NumericalPadding { Auto, None, Round }
+    public enum NumericalPadding { Auto, None }
 
     public enum DateTimeIntervalType { Auto, Seconds, Minutes, Hours, Days }
 
@@ -91,9 +83,8 @@ namespace Syncfusion.UI.Xaml.Charts
             VisibleInterval = ChooseInterval(range);
             if (range.Start != VisibleRange.Start || range.End != VisibleRange.End)
             {
-                DoubleRange old = VisibleRange;
                 VisibleRange = range;
-                AxisBoundsChanged?.Invoke(this, new ChartAxisBoundsEventArgs(range, old));
+                AxisBoundsChanged?.Invoke(this, new ChartAxisBoundsEventArgs());
             }
         }
 
@@ -145,20 +136,12 @@ namespace Syncfusion.UI.Xaml.Charts
             set { SetValue(IntervalProperty, value); }
         }
 
-        /// <summary>Round (and Auto) widen a range taken from the data to whole intervals; None keeps it.</summary>
+        /// <summary>The project sets None on every axis it makes; a range taken from the data is kept as it is.</summary>
         public NumericalPadding RangePadding { get; set; }
 
         protected override DoubleRange ChooseRange(DoubleRange data)
         {
             double start = Minimum ?? data.Start, end = Maximum ?? data.End;
-            if (RangePadding != NumericalPadding.None)
-            {
-                double step = Interval ?? NiceStep((end - start) / 5);
-                if (Minimum == null)
-                    start = Math.Floor(start / step) * step;
-                if (Maximum == null)
-                    end = Math.Ceiling(end / step) * step;
-            }
             return end > start ? new DoubleRange(start, end) : new DoubleRange(start, start + 1);
         }
 

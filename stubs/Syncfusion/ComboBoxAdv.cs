@@ -1,6 +1,5 @@
 // Stands in for Syncfusion's ComboBoxAdv, ComboBoxItemAdv and the SelectionChangedEventArgs they raise.
 using System;
-using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -10,14 +9,6 @@ namespace Syncfusion.Windows.Tools.Controls
 
     public class SelectionChangedEventArgs : EventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList AddedItems { get; }
-        public IList RemovedItems { get; }
     }
 
     /// <summary>A ComboBox whose SelectionChanged hands out the Syncfusion event arguments.</summary>
@@ -28,7 +19,7 @@ namespace Syncfusion.Windows.Tools.Controls
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(e.RemovedItems, e.AddedItems));
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item) => item is ComboBoxItem;

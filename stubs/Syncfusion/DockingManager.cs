@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -39,8 +38,6 @@ namespace Syncfusion.Windows.Tools.Controls
     [ContentProperty("Children")]
     public class DockingManager : ContentControl
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.RegisterAttached("Header", typeof(object), typeof(DockingManager));
-
         public static readonly DependencyProperty ActiveWindowProperty = DependencyProperty.Register("ActiveWindow", typeof(FrameworkElement), typeof(DockingManager),
             new PropertyMetadata(null, OnActiveWindowChanged));
 
@@ -58,9 +55,6 @@ namespace Syncfusion.Windows.Tools.Controls
             };
             Content = DocContainer;
         }
-
-        public static object GetHeader(DependencyObject d) => d.GetValue(HeaderProperty);
-        public static void SetHeader(DependencyObject d, object value) => d.SetValue(HeaderProperty, value);
 
         public ObservableCollection<UIElement> Children { get; }
 
@@ -106,8 +100,8 @@ namespace Syncfusion.Windows.Tools.Controls
 
         private TabItem MakePane(UIElement child)
         {
-            var title = new ContentControl { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) };
-            title.SetBinding(ContentProperty, new Binding { Source = child, Path = new PropertyPath(HeaderProperty), TargetNullValue = (child as FrameworkElement)?.Name });
+            // The pane's title is the view's name.
+            var title = new ContentControl { Content = (child as FrameworkElement)?.Name, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) };
             var close = new Button { Content = "×", ToolTip = "Close", Padding = new Thickness(3, 0, 3, 0), BorderThickness = new Thickness(0), Background = Brushes.Transparent };
             close.Click += (s, e) => ClosePane(child, false);
             var closeItem = new MenuItem { Header = "Close" };

@@ -1,4 +1,4 @@
-// Stands in for Syncfusion's SfChart, its line series and legend: a control that draws its series on its axes.
+// Stands in for Syncfusion's SfChart and its line series: a control that draws its series on its axes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,21 +102,13 @@ namespace Syncfusion.UI.Xaml.Charts
     {
     }
 
-    /// <summary>When a chart has a legend, each shown series' colour and Label are listed above the plot.</summary>
-    public class ChartLegend : Control
-    {
-    }
-
     public class SfChart : Control
     {
         public static readonly DependencyProperty PrimaryAxisProperty = DependencyProperty.Register("PrimaryAxis", typeof(ChartAxis), typeof(SfChart),
             new PropertyMetadata(null, (d, e) => ((SfChart)d).Adopt(e.NewValue as FrameworkElement)));
         public static readonly DependencyProperty SecondaryAxisProperty = DependencyProperty.Register("SecondaryAxis", typeof(ChartAxis), typeof(SfChart),
             new PropertyMetadata(null, (d, e) => ((SfChart)d).Adopt(e.NewValue as FrameworkElement)));
-        public static readonly DependencyProperty LegendProperty = DependencyProperty.Register("Legend", typeof(object), typeof(SfChart),
-            new PropertyMetadata(null, (d, e) => ((SfChart)d).InvalidateVisual()));
 
-        private static readonly Brush[] Palette = { Brushes.RoyalBlue, Brushes.OrangeRed, Brushes.SeaGreen, Brushes.Goldenrod, Brushes.Purple, Brushes.Teal };
         private static readonly Pen GridPen = new Pen(Brushes.Gainsboro, 1);
         private const double AxisWidth = 55;
 
@@ -150,12 +142,6 @@ namespace Syncfusion.UI.Xaml.Charts
         {
             get { return (ChartAxis)GetValue(SecondaryAxisProperty); }
             set { SetValue(SecondaryAxisProperty, value); }
-        }
-
-        public object Legend
-        {
-            get { return GetValue(LegendProperty); }
-            set { SetValue(LegendProperty, value); }
         }
 
         public ObservableCollection<ChartSeries> Series { get; }
@@ -213,9 +199,8 @@ namespace Syncfusion.UI.Xaml.Charts
                 axis.SetDataRange(RangeOf(shown.Where(s => yAxisOf(s) == axis).SelectMany(s => points[s]).Select(p => p.Y)));
             List<ChartAxis> drawnY = yAxes.Where(a => a.Visibility == Visibility.Visible).ToList();
 
-            double legendHeight = Legend != null && shown.Count > 0 ? 22 : 0;
             double left = AxisWidth * Math.Max(1, drawnY.Count);
-            var plot = new Rect(left, 10 + legendHeight, Math.Max(0, ActualWidth - left - 15), Math.Max(0, ActualHeight - 40 - legendHeight));
+            var plot = new Rect(left, 10, Math.Max(0, ActualWidth - left - 15), Math.Max(0, ActualHeight - 40));
             if (plot.Width < 10 || plot.Height < 10)
                 return;
             Func<ChartAxis, double, double> toX = (a, v) => plot.Left + (v - a.VisibleRange.Start) / a.VisibleRange.Delta * plot.Width;
@@ -271,24 +256,10 @@ namespace Syncfusion.UI.Xaml.Charts
                         open = true;
                     }
                 }
-                dc.DrawGeometry(null, new Pen(Brush(shown, i), 1.5), geometry);
+                dc.DrawGeometry(null, new Pen(shown[i].Interior, 1.5), geometry);
             }
             dc.Pop();
-
-            if (legendHeight > 0)
-            {
-                double x = plot.Left;
-                for (int i = 0; i < shown.Count; i++)
-                {
-                    dc.DrawRectangle(Brush(shown, i), null, new Rect(x, 6, 10, 10));
-                    FormattedText text = Text(shown[i].Label ?? "", Legend as Control ?? this);
-                    dc.DrawText(text, new Point(x + 14, 11 - text.Height / 2));
-                    x += text.Width + 30;
-                }
-            }
         }
-
-        private static Brush Brush(List<ChartSeries> shown, int i) => shown[i].Interior ?? Palette[i % Palette.Length];
 
         private static DoubleRange RangeOf(IEnumerable<double> values)
         {
@@ -305,12 +276,12 @@ namespace Syncfusion.UI.Xaml.Charts
                 yield return v;
         }
 
-        private FormattedText Text(string text, Control source)
+        private FormattedText Text(string text, ChartAxis axis)
         {
-            var style = (source as ChartAxis)?.LabelStyle;
+            var style = axis.LabelStyle;
             return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), style?.FontSize ?? source.FontSize,
-                style?.Foreground ?? source.Foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), style?.FontSize ?? axis.FontSize,
+                style?.Foreground ?? axis.Foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
         }
     }
 }

@@ -15,14 +15,6 @@ namespace Syncfusion.UI.Xaml.Grid
 
     public class GridSelectionChangedEventArgs : EventArgs
     {
-        public GridSelectionChangedEventArgs(IList addedItems, IList removedItems)
-        {
-            AddedItems = addedItems;
-            RemovedItems = removedItems;
-        }
-
-        public IList AddedItems { get; }
-        public IList RemovedItems { get; }
     }
 
     /// <summary>Groups the rows by the value of the named property.</summary>
@@ -85,7 +77,7 @@ namespace Syncfusion.UI.Xaml.Grid
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs(e.AddedItems, e.RemovedItems));
+            SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs());
         }
 
         private void ApplyGrouping()

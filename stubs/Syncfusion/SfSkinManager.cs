@@ -13,7 +13,6 @@ namespace Syncfusion.SfSkinManager
         Blend,
         Office2016White,
         Office2016Colorful,
-        Office2016DarkGray,
         VisualStudio2015
     }
 
@@ -29,11 +28,8 @@ namespace Syncfusion.SfSkinManager
             { VisualStyles.Blend, new[] { Color.FromRgb(0x3C, 0x3C, 0x3C), Color.FromRgb(0xEE, 0xEE, 0xEE) } },
             { VisualStyles.Office2016White, new[] { Color.FromRgb(0xFF, 0xFF, 0xFF), Color.FromRgb(0x26, 0x26, 0x26) } },
             { VisualStyles.Office2016Colorful, new[] { Color.FromRgb(0xE6, 0xEE, 0xF7), Color.FromRgb(0x26, 0x26, 0x26) } },
-            { VisualStyles.Office2016DarkGray, new[] { Color.FromRgb(0x6A, 0x6A, 0x6A), Color.FromRgb(0xF0, 0xF0, 0xF0) } },
             { VisualStyles.VisualStudio2015, new[] { Color.FromRgb(0x2D, 0x2D, 0x30), Color.FromRgb(0xF1, 0xF1, 0xF1) } },
         };
-
-        public static VisualStyles GetVisualStyle(DependencyObject obj) => (VisualStyles)obj.GetValue(VisualStyleProperty);
 
         public static void SetVisualStyle(DependencyObject obj, VisualStyles value) => obj.SetValue(VisualStyleProperty, value);
 
