@@ -57,7 +57,7 @@ namespace DataGridModule.ViewModels
             set
             {
                 dg = value;
-                this.OnPropertyChanged("DG");
+                this.OnPropertyChanged("Dg");
             }
         }
 
@@ -257,11 +257,12 @@ namespace DataGridModule.ViewModels
                                 {
                                     // Scales the decimal text to the raw register integer. With
                                     // DotPlace 2, "12.34" becomes 1234; with DotPlace 0 the factor
-                                    // is 1. The ushort cast drops any fraction left after scaling.
+                                    // is 1. The product is rounded, so a float error such as
+                                    // 1.15 * 100 = 114.99... still gives 115.
                                     float k = dge.DotPlace != 0 ? (float)Math.Pow(10, dge.DotPlace) : 1;
                                     double v = Double.Parse(dge.NewValue);
 
-                                    var usv = (ushort)(k * v);
+                                    var usv = (ushort)Math.Round(k * v);
 
                                     MsgData msg = new MsgData(nm,
                                         "DataGrid_W",
@@ -455,17 +456,21 @@ namespace DataGridModule.ViewModels
                     {
                         // Dynamic enum names are looked up in the offline family's domain when
                         // offline, and in the device family's domain otherwise.
+                        // A name not in that domain rejects the element.
+                        DevRegEnumPair v;
                         if (dg.Offline)
                         {
-                            var v = Ch.getDomain(dg.OfflineFamily, dge.DynamicParType).First(x => x.name == dge.NewValue);
-                            dge.NewValue = v.val.ToString();
+                            v = Ch.getDomain(dg.OfflineFamily, dge.DynamicParType).FirstOrDefault(x => x.name == dge.NewValue);
                         }
                         else
                         {
                             var dev = Ch.Devices[dg.DevName];
-                            var v = Ch.getDomain(dev.DevFamily, dge.DynamicParType).First(x => x.name == dge.NewValue);
-                            dge.NewValue = v.val.ToString();
+                            v = Ch.getDomain(dev.DevFamily, dge.DynamicParType).FirstOrDefault(x => x.name == dge.NewValue);
                         }
+                        if (v == null)
+                            fault = true;
+                        else
+                            dge.NewValue = v.val.ToString();
                     }
                 }
                 else
@@ -726,7 +731,7 @@ namespace DataGridModule.ViewModels
                                             }
                                             temp = dge.Group;
                                         }
-                                        catch (ArgumentNullException ag)
+                                        catch (InvalidOperationException ag)
                                         {
                                             Console.WriteLine("no such a group name in XML");
                                         }
@@ -734,6 +739,19 @@ namespace DataGridModule.ViewModels
                                     else
                                     {
                                         dge.DisplayGroup = gName;
+                                    }
+
+                                    // The register goes to the visible list only when the group
+                                    // added last to DeviceGroups is not a protecting group.
+                                    // Otherwise, or before any known group, it is held in
+                                    // ProtectingElement.
+                                    if (g.FirstOrDefault(x => x.name == dg.DeviceGroups.LastOrDefault()?.name) != null)
+                                    {
+                                        dg.RegsList.Add(dge);
+                                    }
+                                    else
+                                    {
+                                        dg.ProtectingElement.Add(dge);
                                     }
 
                                     if (regToSkip == 0 && flag != false)
@@ -751,23 +769,11 @@ namespace DataGridModule.ViewModels
                                         // The counter is also decremented on the parent's own
                                         // iteration. With n dependents it reaches zero on the
                                         // (n-1)-th register after the parent, so the update runs
-                                        // on the n-th, before that register is added to RegsList.
+                                        // on the n-th, once that register is in RegsList.
                                         if (flag)
                                         {
                                             regToSkip--;
                                         }
-                                    }
-
-                                    // The register goes to the visible list only when the group
-                                    // added last to DeviceGroups is not a protecting group.
-                                    // Otherwise it is held in ProtectingElement.
-                                    if (g.FirstOrDefault(x => x.name == dg.DeviceGroups.Last().name) != null)
-                                    {
-                                        dg.RegsList.Add(dge);
-                                    }
-                                    else
-                                    {
-                                        dg.ProtectingElement.Add(dge);
                                     }
 
                                 }
@@ -1037,10 +1043,10 @@ namespace DataGridModule.ViewModels
 
                             foreach (DeviceGroup devg in dg.DeviceGroups)
                             {
-                                // Only groups flagged refresching are read. Their registers are
-                                // found by the group's oldName, which is the value each element
-                                // holds in Group.
-                                if (devg.refresching)
+                                // Only groups flagged refresching and holding rows are read.
+                                // Their registers are found by the group's oldName, which is the
+                                // value each element holds in Group.
+                                if (devg.refresching && dg.RegsList.Any(x => x.Group == devg.oldName))
                                 {
                                     var ls = dg.RegsList.Where(x => x.Group == devg.oldName);
                                     int max = ls.Select(x => x.Id).Max();
@@ -1058,10 +1064,9 @@ namespace DataGridModule.ViewModels
                                             max = lst.Select(x => x.Id).Max();
                                             min = lst.Select(x => x.Id).Min();
                                             int start = min;
-                                            int count = (max - min) / 32;
-                                            // When min equals max, the chunk formula gives no
-                                            // chunks at all, so a single one-register read is sent
-                                            // instead.
+                                            int count = (max - min + 1) / 32;
+                                            // When min equals max, a single one-register read is
+                                            // sent.
                                             if (min == max)
                                             {
                                                 MsgData msg1 = new MsgData(dg.DevName,
@@ -1091,9 +1096,9 @@ namespace DataGridModule.ViewModels
 
                                                     list.Add(32);
                                                 }
-                                                if ((max - min) % 32 != 0)
+                                                if ((max - min + 1) % 32 != 0)
                                                 {
-                                                    list.Add(((max - min) % 32) + 1);
+                                                    list.Add((max - min + 1) % 32);
                                                 }
 
                                                 if (port.AllocatedPortCPSPercent < 0.8)
@@ -1124,7 +1129,7 @@ namespace DataGridModule.ViewModels
                                     else
                                     {
                                         int start = min;
-                                        int count = (max - min) / 32;
+                                        int count = (max - min + 1) / 32;
 
                                         if (min == max)
                                         {
@@ -1155,9 +1160,9 @@ namespace DataGridModule.ViewModels
 
                                                 list.Add(32);
                                             }
-                                            if ((max - min) % 32 != 0)
+                                            if ((max - min + 1) % 32 != 0)
                                             {
-                                                list.Add(((max - min) % 32) + 1);
+                                                list.Add((max - min + 1) % 32);
                                             }
 
                                             if (port.AllocatedPortCPSPercent < 0.8)
@@ -1489,8 +1494,9 @@ namespace DataGridModule.ViewModels
         {
             get
             {
-                // Reading the property also updates Grid.curAdress.
-                Grid.curAdress = this.watchedSelItem.Id;
+                // Reading the property also updates Grid.curAdress, once a row was selected.
+                if (watchedSelItem != null)
+                    Grid.curAdress = this.watchedSelItem.Id;
                 return watchedSelItem;
 
             }
