@@ -110,7 +110,13 @@ namespace PortModule.ViewModels
                     window.LoadSetPath(filePath);
                 }
             }
-            catch (FileNotFoundException)
+            // A missing file or folder, or a file that is not well-formed XML, skips the optional
+            // backup.
+            catch (IOException)
+            {
+
+            }
+            catch (XmlException)
             {
 
             }

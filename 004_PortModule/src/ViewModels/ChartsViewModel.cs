@@ -75,6 +75,9 @@ namespace PortModule.ViewModels
         private ConcurrentQueue <ChartPointDressed> pointsBuffer;
         private ILog Logger;
         private DateTime LastRefreshTime;
+        // The parameters and rate the running reservation was made for.
+        private List<WatchedParam> reservedWatched;
+        private double reservedRate;
 
         #region Get/Set
 
@@ -324,14 +327,14 @@ namespace PortModule.ViewModels
         }
 
         /// <summary>
-        /// This must free the same amount CalcAndReserveCPS reserved. Both are computed from
-        /// Watched and SampleRate, so those two must be the same at stop as at start.
+        /// Frees the same amount CalcAndReserveCPS reserved, computed from Watched and SampleRate
+        /// as they were when sampling started, so changes made while sampling do not matter.
         /// </summary>
         private void CalcAndFreeCPS()
         {
             Dictionary<string, int> ports = new Dictionary<string, int>();
-            double reqTime = 1.0 / SampleRate;
-            foreach (WatchedParam wp in Watched)
+            double reqTime = 1.0 / reservedRate;
+            foreach (WatchedParam wp in reservedWatched)
             {
                 int pCount;
                 string name = Ch.Devices[wp.Device].PortName;
@@ -430,6 +433,8 @@ namespace PortModule.ViewModels
                 // PropertyChanged, which sets the bound toggle back to off.
                 return;
             }
+            reservedWatched = Watched.ToList();
+            reservedRate = SampleRate;
             // Only replies to this view's own reads (CallerId "ChartsMod") are delivered, and they
             // arrive on the UI thread.
             Ea.GetEvent<ModbusEvent>().Subscribe(Received, ThreadOption.UIThread, false, (m) => m.CallerId == "ChartsMod");
@@ -450,8 +455,11 @@ namespace PortModule.ViewModels
         private void Received(MsgData mev)
         {
             ChartPoint cp;
-            // tag is the position this parameter had in Watched when OnTimedEvent sent the read.
-            WatchedParam wp = Watched[mev.tag];
+            // The parameter is found by device and register, as positions in Watched move when a
+            // parameter is removed; a reply for a parameter no longer watched is dropped.
+            WatchedParam wp = Watched.FirstOrDefault(x => x.Device == mev.deviceId && x.ParamID == mev.regAddr);
+            if (wp == null)
+                return;
             if (mev.Result == CommOperResult.Done)
             {
                 // Scale is the number of decimal places. Example: Scale 2 and raw 1234 give 12.34.
@@ -594,7 +602,9 @@ namespace PortModule.ViewModels
         }
         private void RemoveParam()
         {
-            if (WatchedSelItem != null)
+            // A selection already removed is left alone, so its color, now maybe another
+            // parameter's, stays taken.
+            if (WatchedSelItem != null && Watched.Contains(WatchedSelItem))
             {
                  ThisChart.Series.Remove(WatchedSelItem.Serie);
                 freeColor(WatchedSelItem.Color);
@@ -617,7 +627,7 @@ namespace PortModule.ViewModels
                 if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
 
-                    using (var sw = new FileStream(saveFileDialog.FileName, FileMode.Open))
+                    using (var sw = new FileStream(saveFileDialog.FileName, FileMode.Open, FileAccess.Read))
                     {
                         ChartPersistencyData cpd = xs.Deserialize<ChartPersistencyData>(sw);
                         // Setting SampleRate through the property also refreshes the bandwidth
@@ -780,7 +790,9 @@ namespace PortModule.ViewModels
                     using (Stream stream = svg.OpenFile())
                     {
 
-                        ThisChart.Save(stream, new PngBitmapEncoder());
+                        // The encoder follows the chosen filter; "All files" saves PNG.
+                        BitmapEncoder[] encoders = { new BmpBitmapEncoder(), new JpegBitmapEncoder(), new GifBitmapEncoder(), new PngBitmapEncoder(), new TiffBitmapEncoder(), new PngBitmapEncoder() };
+                        ThisChart.Save(stream, encoders[svg.FilterIndex - 1]);
                         Ch.ShowNotification(NotifType.INFO, "Image Successfully saved to: " + svg.FileName);
                     }
                 }
@@ -788,7 +800,6 @@ namespace PortModule.ViewModels
                 catch (Exception ex)
                 {
                     Ch.ShowNotification(NotifType.ERROR, ex.Message);
-                    throw;
                 }
 
             }
@@ -1114,8 +1125,9 @@ namespace PortModule.ViewModels
                 {
                     {
                         // idx is the parameter's position in Watched and comes back as the reply's
-                        // tag, which Received uses to find the parameter. The "ChartsMod" caller
-                        // id is what the subscription filter in EnableSampling matches.
+                        // tag; Received finds the parameter by device and register. The
+                        // "ChartsMod" caller id is what the subscription filter in EnableSampling
+                        // matches.
                         MsgData mes = new MsgData(wp.Device, "ChartsMod", CommOperType.READ, rnd.Next(), wp.ParamID, 1, idx, true, 0);
                         var rez = _ch.ExecSingleOperation(mes);
                         if (rez != TransmissionResult.SUCCESS)
@@ -1192,18 +1204,19 @@ namespace PortModule.ViewModels
                     Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate
                     {
                         _ch.ShowNotification(NotifType.INFO, "Maximum samples count (2b) reached, sampling automatically disabled");
+                        // On the UI thread, as DisableSampling changes the chart's lines. It frees
+                        // the reserved bandwidth and disposes this timer.
+                        IsSamplingActive = false;
                     }));
-                    // This runs on the timer thread. The setter goes through DisableSampling,
-                    // which frees the reserved bandwidth and disposes this timer.
-                    IsSamplingActive = false;
                 }
 
             }
             catch (Exception exc)
             {
-                // An exception anywhere in the round skips the rearm above, so no further rounds
-                // run until sampling is started again.
+                // A round cut short, such as by a parameter added or removed during it, is
+                // rearmed with the last interval, so sampling goes on.
                 Logger.Warn("Exception:" + exc.Message);
+                aTimer.Start();
             }
 
 

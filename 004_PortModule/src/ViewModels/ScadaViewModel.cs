@@ -205,6 +205,8 @@ namespace PortModule.ViewModels
 				}
 
 				Watched.Clear();
+				// The overlay windows went with the grid children, so none is open any more.
+				swl.Clear();
 				int ndx = 0;
 				// The background goes in first so the gauges, buttons and pictures added after it
 				// draw on top. Entries reach Watched in the same order: gauges, then
@@ -793,14 +795,17 @@ namespace PortModule.ViewModels
 					}
 					watchIndex++;
 				}
-				// AutoReset is off, so the timer restarts only after every request in this pass
-				// has been issued. Passes never overlap, and the gap between them is SampleRate
-				// seconds plus the pass time.
-				aTimer.Start();
 			}
 			catch (Exception ex)
 			{
 				Logger.Warn("Exception:" + ex.Message);
+			}
+			finally
+			{
+				// AutoReset is off, so the timer restarts only after every request in this pass
+				// has been issued, also after a pass cut short by a screen change. Passes never
+				// overlap, and the gap between them is SampleRate seconds plus the pass time.
+				aTimer.Start();
 			}
 		}
 
@@ -817,7 +822,7 @@ namespace PortModule.ViewModels
 				// scale to get the raw value: "12,34" with Scale 2 gives 1234.
 				val = val.Replace(',', '.');
 				double dVal;
-				if (double.TryParse(val, out dVal))
+				if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dVal))
 				{
 					double scale = wp.Scale != 0 ? (float)Math.Pow(10, -wp.Scale) : 1.0f;
 					dVal /= scale;

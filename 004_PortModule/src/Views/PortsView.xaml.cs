@@ -23,7 +23,9 @@ namespace PortModule.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e) 
         {
-             // The port list is rescanned each time the label's tooltip is about to open.
+             // The port list is rescanned each time the label's tooltip is about to open. Loaded
+             // fires again after each unload, so the handler is first taken off.
+             portLabel.ToolTipOpening -= OnTtOpen;
              portLabel.ToolTipOpening += OnTtOpen;
         }
         private void OnTtOpen(object sender, ToolTipEventArgs e) {
