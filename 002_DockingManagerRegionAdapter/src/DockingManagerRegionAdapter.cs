@@ -57,7 +57,7 @@ namespace DockingManagerRegionAdapter
                 UserControl control = args.TargetItem as UserControl;
 
                 regionTarget.BeginInit();
-                Docking.Children.Remove(control as FrameworkElement);
+                regionTarget.Children.Remove(control as FrameworkElement);
                 regionTarget.EndInit();
                 // The view leaves the region after the pane is removed, which keeps region.Views
                 // and the docking children in step.
@@ -74,7 +74,7 @@ namespace DockingManagerRegionAdapter
                 UserControl control = args.TargetItem as UserControl;
 
                 regionTarget.BeginInit();
-                Docking.Children.Remove(control as FrameworkElement);
+                regionTarget.Children.Remove(control as FrameworkElement);
                 regionTarget.EndInit();
                 region.Remove(control);
 
@@ -84,7 +84,9 @@ namespace DockingManagerRegionAdapter
 
             regionTarget.ActiveWindowChanged += RegionTarget_ActiveWindowChanged;
 
-            region.NavigationService.Navigated += RegionTarget_Navigated;
+            // The region's own docking manager comes as the sender, as one adapter serves every
+            // DockingManager region.
+            region.NavigationService.Navigated += (s, e) => RegionTarget_Navigated(regionTarget, e);
 
             container = regionTarget.DocContainer as DocumentContainer;
         }
@@ -99,7 +101,7 @@ namespace DockingManagerRegionAdapter
                     // whose ToString ends in ".OrdersView".
                     if (item.ToString().EndsWith("." + e.Uri.OriginalString))
                     {
-                        Docking.ActiveWindow = item as FrameworkElement;
+                        ((DockingManager)sender).ActiveWindow = item as FrameworkElement;
                     }
                 }
             }
