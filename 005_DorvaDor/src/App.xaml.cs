@@ -28,6 +28,9 @@ namespace DorvaDor
                 Exception rootException = ex.GetRootException();
                 // Shows the outer message, then the root exception's message after a separator.
                 MessageBox.Show(ex.Message + "^^^^^\r\n" + rootException.Message, "Error during application startup", MessageBoxButton.OK, MessageBoxImage.Error);
+                // With no window shown there is nothing left to close, so the program ends here.
+                if (MainWindow == null || !MainWindow.IsVisible)
+                    Shutdown();
             }
         }
     }
