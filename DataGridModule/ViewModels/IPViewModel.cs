@@ -46,7 +46,7 @@ namespace DataGridModule.ViewModels
             }
         }
 
-        private Timer aTimer2;
+        private Timer backupTimer;
         private IDataGrid dg;
         public IDataGrid Dg
         {
@@ -140,10 +140,9 @@ namespace DataGridModule.ViewModels
             // Nothing happens when there are no devices.
             if (Ch.Devices.Keys.Any() && Ch.Devices.Keys.First() != null)
             {
-                deviceSelectedItems = (string)(Ch.Devices.Keys.First());
+                deviceSelectedItems = Ch.Devices.Keys.First();
                 OnPropertyChanged("DeviceSelectedItems");
 
-                var gr = dg.FindChild<SfDataGrid>(Application.Current.MainWindow, "myDataGrid");
                 var logButton = dg.FindChild<Syncfusion.Windows.Tools.Controls.ButtonAdv>(Application.Current.MainWindow, "Login");
                 var faultCheckBox = dg.FindChild<CheckBox>(Application.Current.MainWindow, "faultCheckBox");
                 var PCHCheckBox = dg.FindChild<CheckBox>(Application.Current.MainWindow, "PCHCheckBox");
@@ -169,7 +168,6 @@ namespace DataGridModule.ViewModels
                 // Choosing a device re-sets the controls for its family and reloads the grid from
                 // it.
                 deviceSelectedItems = value;
-                var gr = dg.FindChild<SfDataGrid>(Application.Current.MainWindow, "myDataGrid");
                 var logButton = dg.FindChild<Syncfusion.Windows.Tools.Controls.ButtonAdv>(Application.Current.MainWindow, "Login");
                 var faultCheckBox = dg.FindChild<CheckBox>(Application.Current.MainWindow, "faultCheckBox");
                 var PCHCheckBox = dg.FindChild<CheckBox>(Application.Current.MainWindow, "PCHCheckBox");
@@ -269,7 +267,7 @@ namespace DataGridModule.ViewModels
                                         CommOperType.Write,
                                         rnd.Next(),
                                         (ushort)dge.Id,
-                                        (ushort)1,
+                                        1,
                                         0, false, usv);
                                     // The loop stops at the first rejected message. Messages
                                     // queued before it stay queued and are the only ones in
@@ -351,13 +349,13 @@ namespace DataGridModule.ViewModels
                                         double val = Double.Parse(dge.NewValue);
                                         // Same parent and offset scheme as in checkElementList.
                                         DataGridElement superelem = dg.RegsList.First(x => x.Id.ToString() == dge.ParType);
-                                        DevRegEnumPair legionella = superelem.NonStdDomain.First(x => x.name == superelem.CurValue);
+                                        DevRegEnumPair parentPair = superelem.NonStdDomain.First(x => x.name == superelem.CurValue);
 
                                         int index = dge.id - superelem.id;
 
 
-                                        int max = legionella.dynmapEntries[index - 1].stdDomainMax;
-                                        int min = legionella.dynmapEntries[index - 1].stdDomainMin;
+                                        int max = parentPair.dynmapEntries[index - 1].stdDomainMax;
+                                        int min = parentPair.dynmapEntries[index - 1].stdDomainMin;
 
                                         if (val > max || val < min)
                                         {
@@ -522,13 +520,13 @@ namespace DataGridModule.ViewModels
                                 // 100 and this id 102 use dynmapEntries[1]. Dependents must
                                 // therefore be numbered right after their parent, in entry order.
                                 DataGridElement superelem = dg.RegsList.First(x => x.Id.ToString() == dge.ParType);
-                                DevRegEnumPair legionella = superelem.NonStdDomain.First(x => x.name == superelem.CurValue);
+                                DevRegEnumPair parentPair = superelem.NonStdDomain.First(x => x.name == superelem.CurValue);
 
                                 int index = dge.id - superelem.id;
 
 
-                                int max = legionella.dynmapEntries[index - 1].stdDomainMax;
-                                int min = legionella.dynmapEntries[index - 1].stdDomainMin;
+                                int max = parentPair.dynmapEntries[index - 1].stdDomainMax;
+                                int min = parentPair.dynmapEntries[index - 1].stdDomainMin;
 
                                 if (val > max || val < min)
                                 {
@@ -689,9 +687,9 @@ namespace DataGridModule.ViewModels
                             Dictionary<int, DeviceRegister> regs = dev.RegistersInfo;
 
                             var g = grs.Values.Where(x => x.protecting == false).ToList();
-                            string temp = "";
+                            string prevGroup = "";
                             string gName = "";
-                            bool flag = false;
+                            bool dependentsPending = false;
                             int regToSkip = 0;
                             string depName = "";
 
@@ -705,11 +703,11 @@ namespace DataGridModule.ViewModels
                                     // Registers whose ParType equals this register's Id depend on
                                     // it. Their count is kept so the dependents can be updated
                                     // once they have been passed.
-                                    var list1 = regs.Values.Where(x => x.ParType == dge.Id.ToString());
-                                    if (list1.Count() > 0)
+                                    var dependents = regs.Values.Where(x => x.ParType == dge.Id.ToString());
+                                    if (dependents.Count() > 0)
                                     {
-                                        flag = true;
-                                        regToSkip = list1.Count();
+                                        dependentsPending = true;
+                                        regToSkip = dependents.Count();
                                         depName = dge.Id.ToString();
                                     }
 
@@ -717,7 +715,7 @@ namespace DataGridModule.ViewModels
                                     // register's group. Each group's registers must therefore come
                                     // together in RegistersInfo's order for DisplayGroup and
                                     // DeviceGroups to be right.
-                                    if (dge.Group != temp)
+                                    if (dge.Group != prevGroup)
                                     {
                                         try
                                         {
@@ -729,7 +727,7 @@ namespace DataGridModule.ViewModels
                                             {
                                                 dg.DeviceGroups.Add(deviceGroup);
                                             }
-                                            temp = dge.Group;
+                                            prevGroup = dge.Group;
                                         }
                                         catch (InvalidOperationException ag)
                                         {
@@ -754,7 +752,7 @@ namespace DataGridModule.ViewModels
                                         dg.ProtectingElement.Add(dge);
                                     }
 
-                                    if (regToSkip == 0 && flag != false)
+                                    if (regToSkip == 0 && dependentsPending != false)
                                     {
                                         // Uses the elements in RegsList at this moment. First
                                         // throws InvalidOperationException if the parent went to
@@ -762,7 +760,7 @@ namespace DataGridModule.ViewModels
                                         var DepElem = dg.RegsList.First(x => x.Id.ToString() == depName);
                                         var depList = dg.RegsList.Where(x => x.ParType == depName);
                                         updateDependingElements(DepElem, depList, dev.DevFamily);
-                                        flag = false;
+                                        dependentsPending = false;
                                     }
                                     else if (regToSkip > 0)
                                     {
@@ -770,7 +768,7 @@ namespace DataGridModule.ViewModels
                                         // iteration. With n dependents it reaches zero on the
                                         // (n-1)-th register after the parent, so the update runs
                                         // on the n-th, once that register is in RegsList.
-                                        if (flag)
+                                        if (dependentsPending)
                                         {
                                             regToSkip--;
                                         }
@@ -1023,7 +1021,7 @@ namespace DataGridModule.ViewModels
                                     CommOperType.Read,
                                     rnd.Next(),
                                     (ushort)start,
-                                    (ushort)list[k],
+                                    list[k],
                                     0, false, 0);
                                     // The start address always moves on by a full 32, matching the
                                     // chunk sizes in list. Only the last chunk can be shorter.
@@ -1074,7 +1072,7 @@ namespace DataGridModule.ViewModels
                                              CommOperType.Read,
                                              rnd.Next(),
                                              (ushort)min,
-                                             (ushort)1,
+                                             1,
                                              0, false, 0);
                                                 start = start + 32;
                                                 var res1 = this.Ch.ExecSingleOperation(msg1);
@@ -1111,7 +1109,7 @@ namespace DataGridModule.ViewModels
                                                         CommOperType.Read,
                                                         rnd.Next(),
                                                         (ushort)start,
-                                                        (ushort)list[k],
+                                                        list[k],
                                                         0, false, 0);
                                                         start = start + 32;
                                                         var res = this.Ch.ExecSingleOperation(msg);
@@ -1138,7 +1136,7 @@ namespace DataGridModule.ViewModels
                                          CommOperType.Read,
                                          rnd.Next(),
                                          (ushort)min,
-                                         (ushort)1,
+                                         1,
                                          0, false, 0);
                                             start = start + 32;
                                             var res1 = this.Ch.ExecSingleOperation(msg1);
@@ -1175,7 +1173,7 @@ namespace DataGridModule.ViewModels
                                                     CommOperType.Read,
                                                     rnd.Next(),
                                                     (ushort)start,
-                                                    (ushort)list[k],
+                                                    list[k],
                                                     0, false, 0);
                                                     start = start + 32;
                                                     var res = this.Ch.ExecSingleOperation(msg);
@@ -1397,7 +1395,7 @@ namespace DataGridModule.ViewModels
 
             // Only rows the grid has generated can be redrawn. RowIndex -1 is excluded, and an
             // element without a generated row is left as is.
-            var row = GridHelper.GetRowGenerator(gr).Items.FirstOrDefault(x => x.RowIndex != -1 && x.RowData == (object)dge);
+            var row = GridHelper.GetRowGenerator(gr).Items.FirstOrDefault(x => x.RowIndex != -1 && x.RowData == dge);
 
             if (row != null)
             {
@@ -1447,16 +1445,16 @@ namespace DataGridModule.ViewModels
 
             // 2 * 10000 ms means the backup is rewritten every 20 seconds, starting at
             // construction.
-            aTimer2 = new System.Timers.Timer(2 * 10000);
-            aTimer2.Elapsed += OnTimedEvent2;
-            aTimer2.AutoReset = true;
-            aTimer2.Enabled = true;
+            backupTimer = new System.Timers.Timer(2 * 10000);
+            backupTimer.Elapsed += OnBackupTimedEvent;
+            backupTimer.AutoReset = true;
+            backupTimer.Enabled = true;
         }
 
         /// <summary>
         /// Runs on a thread-pool thread, like OnTimedEvent.
         /// </summary>
-        private void OnTimedEvent2(Object source, ElapsedEventArgs e)
+        private void OnBackupTimedEvent(Object source, ElapsedEventArgs e)
         {
             SaveActualGridConfiguration();
         }
