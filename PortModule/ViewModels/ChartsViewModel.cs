@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Threading;
 using System.Timers;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -860,7 +861,7 @@ namespace PortModule.ViewModels
                     // touched, and the catch releases its color.
                     ChData.ChartData.Add(cID, new ChartLine());
                     Watched.Add(wp);
-                    FastLineSeries series = new FastLineSeries()
+                    FastLineSeries lineSeries = new FastLineSeries()
                     {
                         ItemsSource = ChData.ChartData[cID].Line,
                         XBindingPath = "SampleTime",
@@ -876,7 +877,6 @@ namespace PortModule.ViewModels
                     };
                     // Each parameter gets its own Y axis, drawn in its line color.
                     LabelStyle style = new LabelStyle() { FontSize = 11, Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(wp.Color))};
-                    FastLineSeries lineSeries =  series as FastLineSeries;
                     var da = new NumericalAxis()
                     {
                         Header = lineSeries.Label,
@@ -894,7 +894,7 @@ namespace PortModule.ViewModels
                        
                         
                     };
-                    (lineSeries as CartesianSeries).YAxis = da;
+                    lineSeries.YAxis = da;
                     // Axis visibility, trackball info, series visibility and axis range are bound
                     // two-way to the WatchedParam. Editing them in the parameter list changes the
                     // chart, and changes on the chart update the parameter.
@@ -938,12 +938,12 @@ namespace PortModule.ViewModels
                     };
 
 
-                    (lineSeries as CartesianSeries).YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.ChartAxis.VisibilityProperty, axisVisBinding);
-                    (lineSeries as CartesianSeries).YAxis.SetBinding( Syncfusion.UI.Xaml.Charts.ChartAxis.ShowTrackBallInfoProperty, tbAxisVisBinding);
+                    lineSeries.YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.ChartAxis.VisibilityProperty, axisVisBinding);
+                    lineSeries.YAxis.SetBinding( Syncfusion.UI.Xaml.Charts.ChartAxis.ShowTrackBallInfoProperty, tbAxisVisBinding);
                     lineSeries.SetBinding(Syncfusion.UI.Xaml.Charts.ChartAxis.VisibilityProperty, dataVisBinding);
-                    (lineSeries as CartesianSeries).YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.MaximumProperty, maxBinding);
-                    (lineSeries as CartesianSeries).YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.MinimumProperty, minBinding);
-                    (lineSeries as CartesianSeries).YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.IntervalProperty, intervalBinding);
+                    lineSeries.YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.MaximumProperty, maxBinding);
+                    lineSeries.YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.MinimumProperty, minBinding);
+                    lineSeries.YAxis.SetBinding(Syncfusion.UI.Xaml.Charts.NumericalAxis.IntervalProperty, intervalBinding);
 
                     ThisChart.Series.Add(lineSeries);
                     

@@ -152,13 +152,6 @@ namespace PortModule.ViewModels
         }
     }
 
-    /// <summary>
-    /// The name the chart's visibility bindings use for the converter above.
-    /// </summary>
-    public class BooleanToVisibilityConverter : BoolToVisibilityConverter
-    {
-    }
-
     public class LineColor
     {
         public String color;

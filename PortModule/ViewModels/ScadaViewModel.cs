@@ -1,7 +1,6 @@
 using Common;
 using log4net;
 using MaterialForms;
-using NetBike.Xml;
 using Prism.Commands;
 using Prism.Events;
 using System;
@@ -59,7 +58,7 @@ namespace PortModule.ViewModels
 		#region queries_from_GUI
 
 		Timer aTimer;
-		Timer aTimer2;
+		Timer backupTimer;
 		Grid thisGrid;
 		bool isSamplingActive;
 		ObservableCollection<WatchedScadaParam> watched;
@@ -166,11 +165,11 @@ namespace PortModule.ViewModels
                     }
                     catch (Exception)
                     {
-                        dVal = (double)val;
+                        dVal = val;
                         return val.ToString();
                     }
                 }
-                dVal = (double)val;
+                dVal = val;
                 return dep.name;
             }
             // Scale is the register's number of decimal places. With Scale 2, raw 1234 shows as
@@ -188,7 +187,6 @@ namespace PortModule.ViewModels
 			// Bumped before the grid and Watched are cleared, so replies to earlier requests fail
 			// the epoch check in Received.
 			ViewEpoch++;
-			XmlSerializer xmlSerializer = new XmlSerializer();
 			try
 			{
 				XmlDocument xmlDoc = new XmlDocument();
@@ -238,14 +236,13 @@ namespace PortModule.ViewModels
         public void LoadNewWindow(string storagePath)
         {
             ViewEpoch++;
-            XmlSerializer xmlSerializer = new XmlSerializer();
             try
             {
                 ScadaWindow sw = new ScadaWindow();
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(storagePath);
-                bool f = false;
+                bool found = false;
                 foreach (ScadaWindow item in swl)
                 {
                     // A window is keyed by its full file path. The first call for a path adds the
@@ -253,12 +250,12 @@ namespace PortModule.ViewModels
                     // it.
                     if (item.name == storagePath)
                     {
-                        f = true;
+                        found = true;
                         sw = item;
                     }
                 }
 
-                if (f == false)
+                if (found == false)
                 {
                 backupData.ScadaPath = storagePath;
                 sw.name = storagePath;
@@ -511,7 +508,7 @@ namespace PortModule.ViewModels
 			}
 		}
 
-		MaterialDialog GenerateDetectDlgA(WatchedScadaParam p)
+		MaterialDialog GenerateRegisterValueDialog(WatchedScadaParam p)
 		{
 			// Math.Round accepts 0 to 15 digits, so a Scale outside that range throws here.
 			if (p.ParType == "std")
@@ -568,7 +565,7 @@ namespace PortModule.ViewModels
 		{
 			int gNdx = (int)((TextBox)sender).Tag;
 			WatchedScadaParam wp = Watched[gNdx];
-			MaterialDialog md = GenerateDetectDlgA(wp);
+			MaterialDialog md = GenerateRegisterValueDialog(wp);
 			if (md.Show("RootDialog", 400).WaitWithNestedMessageLoop() == true)
 			{
 				Dictionary<string, object> vals = md.Form.GetValuesDictionary();
@@ -964,13 +961,13 @@ namespace PortModule.ViewModels
         void SetTimer()
         {
             // Saves every 20 seconds on a thread-pool thread, whether or not sampling is on.
-            aTimer2 = new Timer(20000);
-            aTimer2.Elapsed += OnTimedEvent2;
-            aTimer2.AutoReset = true;
-            aTimer2.Enabled = true;
+            backupTimer = new Timer(20000);
+            backupTimer.Elapsed += OnBackupTimedEvent;
+            backupTimer.AutoReset = true;
+            backupTimer.Enabled = true;
         }
 
-        void OnTimedEvent2(object source, ElapsedEventArgs e)
+        void OnBackupTimedEvent(object source, ElapsedEventArgs e)
         {
             SaveActualScadaConfiguration();
         }

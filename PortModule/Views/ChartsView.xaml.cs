@@ -1,5 +1,4 @@
 using Unity;
-using Unity.Resolution;
 using PortModule.ViewModels;
 using Prism.Events;
 using System;
@@ -21,8 +20,8 @@ namespace PortModule.Views
             InitializeComponent();
             // The view model comes from the container, so its state lives apart from this control;
             // the lines below assume it is a ChartsViewModel and would throw if it were not.
-            this.DataContext = container.Resolve<ChartsViewModel>(new ResolverOverride[0]);
-            this.chart.Axes[0].AxisBoundsChanged += this.OnActRC2;
+            this.DataContext = container.Resolve<ChartsViewModel>();
+            this.chart.Axes[0].AxisBoundsChanged += this.OnAxisBoundsChanged;
             ChartsViewModel owner = this.DataContext as ChartsViewModel;
             owner.filterChanged = new FilterChanged(this.OnFilterChanged);
             this.sfGrid.MouseDoubleClick += new MouseButtonEventHandler(this.dataGrid_MouseDoubleClick);
@@ -33,7 +32,7 @@ namespace PortModule.Views
             this._ea.GetEvent<Common.AppEvent>().Subscribe(WindowClosed, ThreadOption.UIThread, false, makeAppData => makeAppData.appOperType == "WINDOW_CLOSE" && makeAppData.arguments == "chartsWin");
         }
 
-        private void OnActRC2(object sender, Syncfusion.UI.Xaml.Charts.ChartAxisBoundsEventArgs e)
+        private void OnAxisBoundsChanged(object sender, Syncfusion.UI.Xaml.Charts.ChartAxisBoundsEventArgs e)
         {
             ChartsViewModel ownerViewModel = this.DataContext as ChartsViewModel;
             // VisibleInterval and ActualIntervalType are non-public axis properties read by
@@ -45,7 +44,6 @@ namespace PortModule.Views
             // A missing interval-type property yields an empty type part, so the stored value ends
             // in "*".
             string strIntervalType = actualValue == null ? "" : actualValue.GetValue(this.chart.Axes[0]).ToString();
-            string strIntervalCurrent = ownerViewModel.ChartXDivVal;
             // The stored value is the interval and its type joined by "*", for example
             // "5*Seconds".
             ownerViewModel.ChartXDivVal = strIntervalAdj + "*" + strIntervalType;
@@ -66,7 +64,7 @@ namespace PortModule.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            Window window = Window.GetWindow((DependencyObject)this);
+            Window window = Window.GetWindow(this);
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)

@@ -1,5 +1,4 @@
 using Unity;
-using Unity.Resolution;
 using PortModule.ViewModels;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
@@ -22,7 +21,7 @@ namespace PortModule.Views
         public CommDebugView(IUnityContainer container)
         {
             InitializeComponent();
-            this.DataContext = container.Resolve<CommDebugViewModel>(new ResolverOverride[0]);
+            this.DataContext = container.Resolve<CommDebugViewModel>();
             (this.DataContext as CommDebugViewModel).ShowPrintEH += doShowPrint;
         }
 
